@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reactive;
 using System.Reactive.Disposables;
 using Lanvalor.TL1_WirecastCtrlWin.Models;
-using Lanvalor.TL1_WirecastCtrlWin.Tools;
 using Lanvalor.TL1_WirecastCtrlWin.Views;
 using Microsoft.Win32;
 using Newtonsoft.Json;

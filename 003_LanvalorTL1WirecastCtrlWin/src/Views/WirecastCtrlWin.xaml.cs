@@ -1,5 +1,4 @@
 using Lanvalor.TL1_WirecastCtrlWin.Models;
-using Lanvalor.TL1_WirecastCtrlWin.Back_end;
 using Lanvalor.TL1_WirecastCtrlWin.ViewModels;
 using System;
 using System.Windows;
@@ -58,7 +57,7 @@ namespace Lanvalor.TL1_WirecastCtrlWin.Views
         void WirecastCtrlWin_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             // Only an explicit No cancels the close; any other result lets the window close.
-            if (MessageBox.Show(Resources.Closing_OK ,"",MessageBoxButton.YesNo,MessageBoxImage.Warning ) == MessageBoxResult.No) 
+            if (MessageBox.Show(Properties.Resources.Closing_OK ,"",MessageBoxButton.YesNo,MessageBoxImage.Warning ) == MessageBoxResult.No) 
             {
                 //[NO] button pushed -> cancel closing
                 e.Cancel = true;
