@@ -45,13 +45,14 @@ namespace FlashTool
             var bytes = 0;
             for (var i = 0; i < lines.Length; i++)
             {
-                var error = CheckRecord(lines[i].Trim());
+                var record = lines[i].Trim();
+                var error = CheckRecord(record);
                 if (error != null)
                 {
                     Console.WriteLine("Bad record at line {0}: {1}", i + 1, error);
                     return 1;
                 }
-                var type = Convert.ToByte(lines[i].Trim().Substring(7, 2), 16);
+                var type = Convert.ToByte(record.Substring(7, 2), 16);
                 if (type == 0x01)
                 {
                     Console.WriteLine("Wrote {0} bytes", bytes);
@@ -59,7 +60,7 @@ namespace FlashTool
                     return 0;
                 }
                 if (type == 0x00)
-                    bytes += Convert.ToByte(lines[i].Trim().Substring(1, 2), 16);
+                    bytes += Convert.ToByte(record.Substring(1, 2), 16);
             }
             Console.WriteLine("No end record in " + hex);
             return 1;
