@@ -72,17 +72,17 @@ namespace TallyDeviceStub
                 {
                     return;
                 }
-                Console.WriteLine("{0} {1}", sender, TallyApiCommand.GetApiId(buf));
-                var reply = Handle(buf);
+                var id = TallyApiCommand.GetApiId(buf);
+                Console.WriteLine("{0} {1}", sender, id);
+                var reply = Handle(id, buf);
                 if (reply != null)
                     socket.Send(reply, reply.Length, sender);
             }
         }
 
         /// <summary>Applies one datagram and gives the reply to send, or null.</summary>
-        byte[] Handle(byte[] buf)
+        byte[] Handle(TallyApiID id, byte[] buf)
         {
-            var id = TallyApiCommand.GetApiId(buf);
             lock (_state)
             {
                 TallyApiID stateId;
