@@ -14,9 +14,8 @@ namespace Lanvalor.LPCSerial
     {
         public static string GetLPCSerialPortName(string keyword, out string name)
         {
-            ManagementClass mc = new ManagementClass("Win32_SerialPort");
-
-            ManagementObjectCollection moc = mc.GetInstances();
+            using (ManagementClass mc = new ManagementClass("Win32_SerialPort"))
+            using (ManagementObjectCollection moc = mc.GetInstances())
             using (ManagementObjectCollection.ManagementObjectEnumerator enumerator = moc.GetEnumerator())
             {
                 string caption;
@@ -54,10 +53,8 @@ namespace Lanvalor.LPCSerial
             // リストを作成
             List<string> portName = new List<string>();
 
-            ManagementClass mc = new ManagementClass("Win32_SerialPort");
-
-            ManagementObjectCollection moc = mc.GetInstances();
-
+            using (ManagementClass mc = new ManagementClass("Win32_SerialPort"))
+            using (ManagementObjectCollection moc = mc.GetInstances())
             using (ManagementObjectCollection.ManagementObjectEnumerator enumerator = moc.GetEnumerator())
             {
                 while (enumerator.MoveNext())
@@ -163,13 +160,17 @@ namespace Lanvalor.LPCSerial
 
 
                 // プロセスを実行し　出力を取得する
-                string results = System.Diagnostics.Process.Start(psInfo).StandardOutput.ReadToEnd();
+                string results;
+                using (System.Diagnostics.Process process = System.Diagnostics.Process.Start(psInfo))
+                {
+                    results = process.StandardOutput.ReadToEnd();
+                }
 
                 // 改行文字を \n に統一したい
                 results = results.Replace("\r\r\n", "\n");
 
                 // Verify passed の文字を検索して結果を返す
-                if (results.IndexOf("Verify passed") > 0)
+                if (results.IndexOf("Verify passed") >= 0)
                 {
                     return true;
                 }

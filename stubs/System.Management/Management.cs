@@ -23,7 +23,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementClass
+    public class ManagementClass : IDisposable
     {
         readonly string _path;
 
@@ -47,9 +47,13 @@ namespace System.Management
                 }));
             return new ManagementObjectCollection(ports.ToList());
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectCollection
+    public class ManagementObjectCollection : IDisposable
     {
         readonly List<ManagementObject> _objects;
 
@@ -61,6 +65,10 @@ namespace System.Management
         public ManagementObjectEnumerator GetEnumerator()
         {
             return new ManagementObjectEnumerator(_objects);
+        }
+
+        public void Dispose()
+        {
         }
 
         public class ManagementObjectEnumerator : IDisposable
