@@ -11,6 +11,7 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Lanvalor.TL1_WirecastApi;
@@ -34,7 +35,7 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
         /// PreviewString "2". They are joined in channel order to make the phrase sent to the
         /// station.
         /// </summary>
-        string[][] TallyCommIndex = Enumerable.Repeat(Enumerable.Repeat(OffString, ChannelCounts).ToArray(), StationCounts).ToArray();
+        string[][] TallyCommIndex = Enumerable.Range(0, StationCounts).Select(_ => Enumerable.Repeat(OffString, ChannelCounts).ToArray()).ToArray();
         /// <summary>
         /// TallyCommPhrase holds the phrase built in the latest pass. TallyCommPhrase_Temp holds
         /// the last phrase actually sent, so unchanged phrases are not resent.
@@ -273,6 +274,7 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
         /// phrase is "0000000000000000". The last-sent copy is set too, so the next polling pass
         /// does not resend the same phrase.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void OnInitChannel(int StationNumber)
         {
             TallyCommPhrase[StationNumber] = "";
@@ -293,7 +295,7 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
                 // The polling loop is stopped and awaited before the modal dialog opens, so the
                 // loop does not read or change shot selections while the dialog edits
                 // StationIDArray. It is restarted after the dialog closes.
-                cancellationSource.Cancel();
+                if (!cancellationSource.IsCancellationRequested) cancellationSource.Cancel();
                 cancellationSource.Dispose();
                 TallyCtrlTask.Wait();
 
@@ -314,9 +316,11 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
                 cancellationSource = new CancellationTokenSource();
                 TallyCtrlTask = Task.Run(() => ControlLoop(cancellationSource.Token));
             }
-            catch(Exception)
+            catch(Exception e)
             {
-                Dispose();
+                MessageBox.Show("Shot settings failure.\n(" + e.Message + ")", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                cancellationSource = new CancellationTokenSource();
+                TallyCtrlTask = Task.Run(() => ControlLoop(cancellationSource.Token));
             }
         }
 
@@ -330,7 +334,7 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
             if (SettingsUnmatch)
             {
                 SettingsUnmatch = false;
-                cancellationSource.Cancel();
+                if (!cancellationSource.IsCancellationRequested) cancellationSource.Cancel();
                 cancellationSource.Dispose();
                 TallyCtrlTask.Wait();
                 MessageBox.Show("Wirecast Settings changed.", "Warning", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.None, MessageBoxOptions.DefaultDesktopOnly);
@@ -378,7 +382,7 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
                 catch
                 {
                     WirecastClosed = true;
-                    cancellationSource.Cancel();
+                    if (!cancellationSource.IsCancellationRequested) cancellationSource.Cancel();
                     cancellationSource.Dispose();
                 }
             }
@@ -389,6 +393,7 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
         /// channel buttons, and sends the phrase only when it differs from the last one sent.
         /// Disconnected stations are skipped and their codes are left as they were.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void ProcessLoop(CancellationToken cancellation)
         {
             int StationCounter = 0;
@@ -498,6 +503,7 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
         /// Deselects every shot on one station, marks every channel unset and white, and sends the
         /// all-off phrase unless that phrase was already the last one sent.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void StaitionSelectClear(int StationNumber)
         {
             var i = StationIDArray[StationNumber];
@@ -530,13 +536,15 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
 
         /// <summary>
         /// Several paths call this method, and the flag turns every call after the first into a
-        /// no-op. It disposes all the reactive properties and subscriptions, including the
-        /// connection handlers.
+        /// no-op. It stops the polling loop and disposes all the reactive properties and
+        /// subscriptions, including the connection handlers.
         /// </summary>
         public void Dispose()
         {
             if (this.dispose_flg) return;
 
+            if (!cancellationSource.IsCancellationRequested) cancellationSource.Cancel();
+            cancellationSource.Dispose();
             this.Disposables.Dispose();
             GC.SuppressFinalize(this);
             this.dispose_flg = true;
@@ -559,8 +567,15 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
         /// </summary>
         public void ShotSettings_Save(string filename)
         {
-            string json = JsonConvert.SerializeObject(StationIDArray);
-            writeFile(filename, "utf-8", json);
+            try
+            {
+                string json = JsonConvert.SerializeObject(StationIDArray);
+                writeFile(filename, "utf-8", json);
+            }
+            catch(Exception e)
+            {
+                MessageBox.Show("File write failure.\n(" + e.Message + ")", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         public void ShotSettings_LoadDialog()
@@ -622,9 +637,10 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
             System.Text.Encoding enc = System.Text.Encoding.GetEncoding(encodingName);
             // false means any existing file is overwritten, not appended to. The trailing newline
             // from WriteLine is whitespace, which the JSON reader skips.
-            StreamWriter sw = new StreamWriter(filePath, false, enc);
-            sw.WriteLine(writeText);
-            sw.Close();
+            using (StreamWriter sw = new StreamWriter(filePath, false, enc))
+            {
+                sw.WriteLine(writeText);
+            }
         }
 
         //ファイルを読み込む関数 
@@ -635,9 +651,11 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
         {
             // The encoding is named by the caller. Save and load both pass "utf-8", so files
             // written here read back the same way.
-            StreamReader sr = new StreamReader(filePath, System.Text.Encoding.GetEncoding(encodingName));
-            string str = sr.ReadToEnd();
-            sr.Close();
+            string str;
+            using (StreamReader sr = new StreamReader(filePath, System.Text.Encoding.GetEncoding(encodingName)))
+            {
+                str = sr.ReadToEnd();
+            }
 
             return str;
         }
