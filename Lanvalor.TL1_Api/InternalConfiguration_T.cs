@@ -41,13 +41,11 @@ namespace Lanvalor.TL1_Api
         /// </summary>
         public const int DeviceIdLength = 23;
         /// <summary>
-        /// TL1Device uses the literal 65536, not this constant, for the session ID in 0..65535 that
-        /// fills the upper 16 bits of a command ID.
+        /// Bounds the session ID in 0..65535 that fills the upper 16 bits of a command ID.
         /// </summary>
         public const int SessionIdMax = 65536;   // 0x10000
         /// <summary>
-        /// Bounds the lower 16 bits of a command ID, which TL1Device also takes from the literal
-        /// 65536.
+        /// Bounds the random lower 16 bits of a command ID.
         /// </summary>
         public const int CmdIdMax = 65536;       // 0x10000
 

@@ -86,7 +86,7 @@ namespace Lanvalor.TL1_Api
                                                                  // an interface stays open until 1 s passes with no
                                                                  // reply. Every source is kept until the finally
                                                                  // block.
-                                                                 var timeoutSource = new CancellationTokenSource(1000);
+                                                                 var timeoutSource = new CancellationTokenSource(InternalConfiguration_T.NetworkTimeoutMsec);
                                                                  disposables.Add(timeoutSource);
                                                                  var all = CancellationTokenSource.CreateLinkedTokenSource(timeoutSource.Token, cancelToken);
                                                                  disposables.Add(all);
@@ -139,7 +139,7 @@ namespace Lanvalor.TL1_Api
                         try
                         {
                             // Send
-                            var timeoutSource = new CancellationTokenSource(1000);
+                            var timeoutSource = new CancellationTokenSource(InternalConfiguration_T.NetworkTimeoutMsec);
                             disposables.Add(timeoutSource);
 
                             var all = CancellationTokenSource.CreateLinkedTokenSource(timeoutSource.Token, cancelToken);
@@ -160,7 +160,7 @@ namespace Lanvalor.TL1_Api
                             }
 
                             // Receive
-                            timeoutSource = new CancellationTokenSource(1000);
+                            timeoutSource = new CancellationTokenSource(InternalConfiguration_T.NetworkTimeoutMsec);
                             disposables.Add(timeoutSource);
 
                             all = CancellationTokenSource.CreateLinkedTokenSource(timeoutSource.Token, cancelToken);

@@ -70,7 +70,7 @@ namespace Lanvalor.TL1_Api
 
             this._random = new Random();
             // Range 0..65535, so the value fits in the upper 16 bits that MakeCmdId builds.
-            this._sessionId = this._random.Next(65536);
+            this._sessionId = this._random.Next(InternalConfiguration_T.SessionIdMax);
             this._sendUdpLock = new SemaphoreSlim(1, 1);
             this._isConnected = new BehaviorSubject<bool>(false);
             LocalPort = _localPort;
@@ -309,7 +309,7 @@ namespace Lanvalor.TL1_Api
         /// </summary>
         private int MakeCmdId()
         {
-            return (this._sessionId << 16) + this._random.Next(65536);
+            return (this._sessionId << 16) + this._random.Next(InternalConfiguration_T.CmdIdMax);
         }
         
         /* operation */
@@ -389,7 +389,7 @@ namespace Lanvalor.TL1_Api
             {
                 // Applies to the blocking Receive below and stays set on the socket afterwards.
                 // Its expiry shows up as a SocketException.
-                _udpClient.Client.ReceiveTimeout = 2000;
+                _udpClient.Client.ReceiveTimeout = InternalConfiguration_T.ReceiveTimeoutMsec;
                 result = await Task.Run(() =>
                     {
                         // Send and Receive
@@ -398,7 +398,7 @@ namespace Lanvalor.TL1_Api
                         // the sender.
                         IPEndPoint remoteEp = new IPEndPoint(DeviceIp, 0);
                         // The post-increment test allows attempts 0, 1 and 2, so 3 sends.
-                        while (retryCount++ < 3)
+                        while (retryCount++ < InternalConfiguration_T.ReceiveTryCount)
                         {
                             // Cancellation is seen only between receives, so it can take up to
                             // 2000 ms to take effect.
