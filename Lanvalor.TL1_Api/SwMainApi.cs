@@ -223,13 +223,11 @@ namespace Lanvalor.TL1_Api
         /// a TL1Device or discovery socket holds it. Returns true whenever the send itself does not
         /// throw.
         /// </summary>
-        public static async Task<bool> SendConnectStartAsync(string deviceIp, int _udpPort, int _localPort)
+        public static async Task<bool> SendConnectStartAsync(string deviceIp, int udpPort, int localPort)
         {
             IPAddress ipAddr = IPAddress.Parse(deviceIp);
-            int localPort = _localPort;
-            int udpPort = _udpPort;
 
-            var _udpClient = new UdpClient(localPort);
+            var udpClient = new UdpClient(localPort);
             try
             {
                 var remoteEP = new IPEndPoint(ipAddr, udpPort);
@@ -238,12 +236,12 @@ namespace Lanvalor.TL1_Api
                 connectStartApi.Cmd = TallyApiID.ConnectStart;
                 var dataCommand = connectStartApi.ToBytes();
 
-                await _udpClient.SendAsync(dataCommand, dataCommand.Length, remoteEP);
+                await udpClient.SendAsync(dataCommand, dataCommand.Length, remoteEP);
             }
             finally
             {
                 //close UDP connection
-                _udpClient.Close();
+                udpClient.Close();
             }
             return true;
         }

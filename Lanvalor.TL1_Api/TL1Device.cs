@@ -58,13 +58,8 @@ namespace Lanvalor.TL1_Api
         /// IPAddress.Parse throws FormatException on a malformed address. Binding LocalPort here
         /// throws SocketException if another socket on this machine already holds that port.
         /// </summary>
-        public TL1Device(string name, string deviceIp, int _udpPort, int _tcpPort, int _localPort)
+        public TL1Device(string name, string deviceIp, int udpPort, int tcpPort, int localPort)
         {
-            var addr = System.Net.IPAddress.Parse(deviceIp);
-            var bytes = addr.GetAddressBytes();
-
-            UInt32 ip = BitConverter.ToUInt32(bytes, 0);
-
             Name = name;
             DeviceIp = System.Net.IPAddress.Parse(deviceIp);
 
@@ -73,8 +68,8 @@ namespace Lanvalor.TL1_Api
             this._sessionId = this._random.Next(InternalConfiguration_T.SessionIdMax);
             this._sendUdpLock = new SemaphoreSlim(1, 1);
             this._isConnected = new BehaviorSubject<bool>(false);
-            LocalPort = _localPort;
-            UdpPort = _udpPort;
+            LocalPort = localPort;
+            UdpPort = udpPort;
             _udpClient = new UdpClient(LocalPort);
             this._udpSubject = new Subject<TallyApiCommand>();
 
@@ -424,8 +419,7 @@ namespace Lanvalor.TL1_Api
                                         continue;
                                     // ParseUdpCommand also updates the State_* properties, here on
                                     // a thread-pool thread.
-                                    result = ParseUdpCommand(receivedBuff);
-                                    return result;
+                                    return ParseUdpCommand(receivedBuff);
                                 }
                                 catch (SocketException)
                                 {
