@@ -19,8 +19,7 @@ namespace Lanvalor.LPCSerial
             using (ManagementObjectCollection.ManagementObjectEnumerator enumerator = moc.GetEnumerator())
             {
                 string caption;
-                string ret;
-                string port;
+                string deviceId;
                 while (enumerator.MoveNext())
                 {
                     ManagementObject o = (ManagementObject)enumerator.Current;
@@ -28,7 +27,7 @@ namespace Lanvalor.LPCSerial
                     Console.WriteLine(o.GetPropertyValue("DeviceID"));
                     // A null Caption or DeviceID throws here, and this method has no catch.
                     caption = o.GetPropertyValue("Caption").ToString();
-                    ret = o.GetPropertyValue("DeviceID").ToString();
+                    deviceId = o.GetPropertyValue("DeviceID").ToString();
                     // Matching is case-sensitive, and the first port found wins. An empty keyword
                     // matches the first port.
                     if (caption.IndexOf(keyword) >= 0)
@@ -36,8 +35,7 @@ namespace Lanvalor.LPCSerial
                         // name and the returned DeviceID both stay empty strings when nothing
                         // matches.
                         name = caption;
-                        port = ret;
-                        return port;
+                        return deviceId;
                     }
                 }
             }
@@ -65,7 +63,7 @@ namespace Lanvalor.LPCSerial
                     Console.WriteLine(o.GetPropertyValue("DeviceID"));
 
                     string caption = o.GetPropertyValue("Caption").ToString();
-                    string ret = o.GetPropertyValue("DeviceID").ToString();
+                    string deviceId = o.GetPropertyValue("DeviceID").ToString();
                     // An empty keyword lists every port.
                     if (keyword == string.Empty || caption.IndexOf(keyword) >= 0)
                     {
@@ -73,7 +71,7 @@ namespace Lanvalor.LPCSerial
                         // match further inside the caption is still listed.
                         if (ignoreKeyword == string.Empty || caption.IndexOf(ignoreKeyword) != 0)
                         {
-                            portName.Add(ret);
+                            portName.Add(deviceId);
                         }
                     }
                 }
@@ -113,14 +111,14 @@ namespace Lanvalor.LPCSerial
 
                 // テンプレートファイルを開く
                 // テンプレートファイルと同じフォルダに読み込んだファイル名にパラメータを書き換えた一時ファイルを作成する
-                string takstfile = System.IO.Path.GetDirectoryName(template) + "\\_temp.txt";
+                string commandFile = System.IO.Path.GetDirectoryName(template) + "\\_temp.txt";
 
                 // テンプレートファイルからパラメータを出力し書込コマンドを作成
                 using (System.IO.StreamReader sr_template = new System.IO.StreamReader(template))
                 {
 
                     // 書き込みのファイルを開く(テンプレートファイルと同じフォルダに作成される)
-                    using (System.IO.StreamWriter sw_temp = new System.IO.StreamWriter(takstfile))
+                    using (System.IO.StreamWriter sw_temp = new System.IO.StreamWriter(commandFile))
                     {
                         // Each template line is copied with "$D$" replaced by the number after
                         // "COM". For example, "COM12" gives "12". "$F$" is replaced by hexfile as
@@ -145,14 +143,14 @@ namespace Lanvalor.LPCSerial
 
                 // 引数を作る ( プロセスを起動するではスペースを含んだままのファイル名を渡せないぽ)
                 // @"xxx\_temp.txt"  ( エスケープ形式ではなく、@をつけて最後に”)
-                string tsktfile2 = "@\"" + takstfile + "\"";
+                string commandFileArgument = "@\"" + commandFile + "\"";
 
                 // プロセスを生成しコマンドラインを実行(同期的)
                 System.Diagnostics.ProcessStartInfo psInfo
                     = new System.Diagnostics.ProcessStartInfo()
                     {
                         FileName = fmexe,
-                        Arguments = tsktfile2,
+                        Arguments = commandFileArgument,
                         CreateNoWindow = true,
                         UseShellExecute = false,
                         RedirectStandardOutput = true
