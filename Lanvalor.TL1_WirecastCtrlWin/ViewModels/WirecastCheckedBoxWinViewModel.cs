@@ -48,7 +48,7 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
             Station.ChannelToolTipArray[Channel].Value = selected.Count > 0 ? string.Join("\n", selected) : null;
         }
 
-        public void OnCancleButtonClicked()
+        public void OnCancelButtonClicked()
         {
         }
     }

@@ -98,7 +98,7 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
             ButtonCommand_Channel = new ReactiveCommand().AddTo(this.Disposables);
             ButtonCommand_Channel.Subscribe(x => OnChannelButtonClick(x)).AddTo(this.Disposables);
 
-            Connect_StationID0  = InstanceTcpModel.StationID0_Connect.ToReactiveProperty().AddTo(this.Disposables); ;
+            Connect_StationID0  = InstanceTcpModel.StationID0_Connect.ToReactiveProperty().AddTo(this.Disposables);
             Connect_StationID0.Subscribe(x =>
             {
                 // Connecting marks the station dark blue and enabled, then resets it to all-off so
@@ -119,7 +119,7 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
                     // box happen only on a real connected-to-disconnected change, not on a
                     // repeated disconnect notice. The same rule applies to stations 1 to 6 below.
                     if (colorTemp.Equals(Brushes.DarkBlue)) {
-                        StaitionSelectClear(0);
+                        StationSelectClear(0);
                         MessageBox.Show("StationID 0 Disconnected", "Error", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.DefaultDesktopOnly);
                     }
                 }
@@ -140,13 +140,13 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
                     StationID_1.Value.StationIDConnected = false;
                     StationID_1.Value.StationEnable.Value = false;
                     if (colorTemp.Equals(Brushes.DarkBlue)) {
-                        StaitionSelectClear(1);
+                        StationSelectClear(1);
                         MessageBox.Show("StationID 1 Disconnected", "Error", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.DefaultDesktopOnly);
                     }
                 }
             });
             
-            Connect_StationID2 = InstanceTcpModel.StationID2_Connect.ToReactiveProperty().AddTo(this.Disposables); ;
+            Connect_StationID2 = InstanceTcpModel.StationID2_Connect.ToReactiveProperty().AddTo(this.Disposables);
             Connect_StationID2.Subscribe(x =>
             {
                 if (x.Equals(WirecastConst.TCPIP_CONNECTED)) {
@@ -163,13 +163,13 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
                     StationID_2.Value.StationEnable.Value = false;
                     if (colorTemp.Equals(Brushes.DarkBlue))
                     {
-                        StaitionSelectClear(2);
+                        StationSelectClear(2);
                         MessageBox.Show("StationID 2 Disconnected", "Error", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.DefaultDesktopOnly);
                     }
                 }
             });
             
-            Connect_StationID3 = InstanceTcpModel.StationID3_Connect.ToReactiveProperty().AddTo(this.Disposables); ;
+            Connect_StationID3 = InstanceTcpModel.StationID3_Connect.ToReactiveProperty().AddTo(this.Disposables);
             Connect_StationID3.Subscribe(x =>
             {
                 if (x.Equals(WirecastConst.TCPIP_CONNECTED)) {
@@ -186,13 +186,13 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
                     StationID_3.Value.StationEnable.Value = false;
                     if (colorTemp.Equals(Brushes.DarkBlue))
                     {
-                        StaitionSelectClear(3);
+                        StationSelectClear(3);
                         MessageBox.Show("StationID 3 Disconnected", "Error", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.DefaultDesktopOnly);
                     }
                 }
             });
 
-            Connect_StationID4 = InstanceTcpModel.StationID4_Connect.ToReactiveProperty().AddTo(this.Disposables); ;
+            Connect_StationID4 = InstanceTcpModel.StationID4_Connect.ToReactiveProperty().AddTo(this.Disposables);
             Connect_StationID4.Subscribe(x =>
             {
                 if (x.Equals(WirecastConst.TCPIP_CONNECTED)) {
@@ -209,13 +209,13 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
                     StationID_4.Value.StationEnable.Value = false;
                     if (colorTemp.Equals(Brushes.DarkBlue))
                     {
-                        StaitionSelectClear(4);
+                        StationSelectClear(4);
                         MessageBox.Show("StationID 4 Disconnected", "Error", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.DefaultDesktopOnly);
                     }
                 }
             });
 
-            Connect_StationID5 = InstanceTcpModel.StationID5_Connect.ToReactiveProperty().AddTo(this.Disposables); ;
+            Connect_StationID5 = InstanceTcpModel.StationID5_Connect.ToReactiveProperty().AddTo(this.Disposables);
             Connect_StationID5.Subscribe(x =>
             {
                 if (x.Equals(WirecastConst.TCPIP_CONNECTED))
@@ -233,13 +233,13 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
                     StationID_5.Value.StationEnable.Value = false;
                     if (colorTemp.Equals(Brushes.DarkBlue))
                     {
-                        StaitionSelectClear(5);
+                        StationSelectClear(5);
                         MessageBox.Show("StationID 5 Disconnected", "Error", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.DefaultDesktopOnly);
                     }
                 }
             });
 
-            Connect_StationID6 = InstanceTcpModel.StationID6_Connect.ToReactiveProperty().AddTo(this.Disposables); ;
+            Connect_StationID6 = InstanceTcpModel.StationID6_Connect.ToReactiveProperty().AddTo(this.Disposables);
             Connect_StationID6.Subscribe(x =>
             {
                 if (x.Equals(WirecastConst.TCPIP_CONNECTED)) {
@@ -256,7 +256,7 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
                     StationID_6.Value.StationEnable.Value = false;
                     if (colorTemp.Equals(Brushes.DarkBlue))
                     {
-                        StaitionSelectClear(6);
+                        StationSelectClear(6);
                         MessageBox.Show("StationID 6 Disconnected", "Error", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.DefaultDesktopOnly);
                     }
                 }
@@ -280,7 +280,7 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
             TallyCommPhrase[StationNumber] = "";
             for (int channel = 0; channel < ChannelCounts; channel++)
             {
-                TallyCommPhrase[StationNumber] = TallyCommPhrase[StationNumber] + "0";
+                TallyCommPhrase[StationNumber] = TallyCommPhrase[StationNumber] + OffString;
                 this.StationIDArray[StationNumber].Value.ChannelColorArray[channel].Value = Brushes.White;
             }
             TallyCommPhrase_Temp[StationNumber] = TallyCommPhrase[StationNumber];
@@ -494,7 +494,7 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
             int StationCounter = 0;
             foreach (var i in StationIDArray)
             {
-                StaitionSelectClear(StationCounter);
+                StationSelectClear(StationCounter);
                 StationCounter++;
             }
         }
@@ -504,7 +504,7 @@ namespace Lanvalor.TL1_WirecastCtrlWin.ViewModels
         /// all-off phrase unless that phrase was already the last one sent.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
-        public void StaitionSelectClear(int StationNumber)
+        public void StationSelectClear(int StationNumber)
         {
             var i = StationIDArray[StationNumber];
 

@@ -33,10 +33,10 @@ namespace Lanvalor.TL1_WirecastCtrlWin.Views
             this.Close();
         }
 
-        private void OnCancleButtonClick(object sender, RoutedEventArgs e)
+        private void OnCancelButtonClick(object sender, RoutedEventArgs e)
         {
             CheckedBoxViewModel = this.DataContext as ViewModels.WirecastCheckedBoxWinViewModel;
-            CheckedBoxViewModel.OnCancleButtonClicked();
+            CheckedBoxViewModel.OnCancelButtonClicked();
             this.Close();
         }
 
